@@ -72,11 +72,12 @@ namespace MIRIVO.Tests
         {
             AppServiceConnection frontEnd = new AppServiceConnection(), background = new AppServiceConnection();
             Program.Join(frontEnd, background);
-            frontEnd.Dispose();
-            AppServiceConnection.Join(frontEnd, background); // joined again: only the entry's own state keeps it silent
             var before = Count("BackgroundBasic.PowerStatusChanged");
             Program.Send(FrontEnd, "DataChanged");
-            Assert.Equal(before + 1, Count("BackgroundBasic.PowerStatusChanged"));
+            frontEnd.Dispose();
+            AppServiceConnection.Join(frontEnd, background); // joined again: only the entry's own state keeps it silent
+            Program.Send(FrontEnd, "DataChanged");
+            Assert.Equal(before + 3, Count("BackgroundBasic.PowerStatusChanged"));
         }
 
         [Fact]
