@@ -63,7 +63,7 @@ namespace MIRIVO.Tests
             Assert.True(Within(() =>
             {
                 Program.Send(FrontEnd, "ElpFeatureSupport.GetElpSupportRequest");
-                return Output.ToString().Contains("received ElpFeatureSupport.ElpSupportResponse 'True'");
+                return Count("received ElpFeatureSupport.ElpSupportResponse 'True'") > 1;
             }));
         }
 
@@ -107,7 +107,8 @@ namespace MIRIVO.Tests
 
         static int Count(string text)
         {
-            return Output.ToString().Split(new[] { text }, 0).Length;
+            lock (Console.Out) // the writer that Console.SetOut made synchronized
+                return Output.ToString().Split(new[] { text }, 0).Length;
         }
 
         static bool SysGot(int from, string line)

@@ -44,7 +44,7 @@ namespace MIRIVO.Bg.BackgroundBasic
         protected void PowerStatusChanged()
         {
             if (_connectionStatus == AppServiceConnectionStatus.Success)
-                _connection.Connection.SendMessageAsync(CryptographyHelper.EncryptCommand("BackgroundBasic.PowerStatusChanged", "", _publicKey));
+                _ = _connection.Connection.SendMessageAsync(CryptographyHelper.EncryptCommand("BackgroundBasic.PowerStatusChanged", "", _publicKey));
         }
     }
 }
