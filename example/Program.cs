@@ -1,4 +1,4 @@
-// The host's part, then the front end's: a line "<command> [content]" a request, or DataChanged.
+// The host's start; each input line is a front-end request or DataChanged.
 using System;
 using System.Security.Cryptography;
 using System.Threading;

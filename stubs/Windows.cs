@@ -43,7 +43,7 @@ namespace Windows.ApplicationModel.AppService
         public event TypedEventHandler<AppServiceConnection, AppServiceRequestReceivedEventArgs> RequestReceived;
         public event TypedEventHandler<AppServiceConnection, object> ServiceClosed;
 
-        // As Windows joins the front end's end to the background's.
+        // As Windows joins the two ends.
         public static void Join(AppServiceConnection a, AppServiceConnection b) { a.peer = b; b.peer = a; }
 
         public IAsyncOperation<AppServiceResponse> SendMessageAsync(ValueSet message)

@@ -24,6 +24,7 @@ namespace MIRIVO.Bg.BackgroundSysHost
 
         private readonly ResourceLoader resLoader;
         private bool isMiravelLightOn;
+        private FileSystemWatcher watcher;
         private string miravelFlagPath
         {
             get
@@ -107,7 +108,7 @@ namespace MIRIVO.Bg.BackgroundSysHost
                     }
                     else
                     {
-                        SetELP(false);
+                        SetELP(false, store: false);
                     }
                 }
                 base.PowerStatusChanged();
@@ -120,7 +121,7 @@ namespace MIRIVO.Bg.BackgroundSysHost
 
 
 
-        private void SetELP(bool isOn)
+        private void SetELP(bool isOn, bool store = true)
         {
             try
             {
@@ -129,7 +130,8 @@ namespace MIRIVO.Bg.BackgroundSysHost
 
                 var stInfo = SystemControlStorageDataHelper.GetStorageInfo();
                 stInfo.isElpOn = isOn;
-                SystemControlStorageDataHelper.SetStorageInfo(stInfo);
+                if (store)
+                    SystemControlStorageDataHelper.SetStorageInfo(stInfo);
             }
             catch (Exception e)
             {
@@ -165,7 +167,7 @@ namespace MIRIVO.Bg.BackgroundSysHost
         {
             try
             {
-                FileSystemWatcher watcher = new FileSystemWatcher()
+                watcher = new FileSystemWatcher()
                 {
                     Path = Path.GetTempPath(),
                     NotifyFilter = NotifyFilters.LastWrite

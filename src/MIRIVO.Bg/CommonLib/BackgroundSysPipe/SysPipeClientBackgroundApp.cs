@@ -38,7 +38,8 @@ namespace MIRIVO.Bg.CommonLib.BackgroundSysPipe
                         while ((line = reader.ReadLine()) != null)
                         {
                             var e = JsonConvert.DeserializeObject<CommandEventArgs>(line);
-                            e.Content = JToken.FromObject(e.Content).ToObject(e.ContentType);
+                            if (e.ContentType == typeof(bool))
+                                e.Content = JToken.FromObject(e.Content).ToObject(e.ContentType);
                             OnCommandReceived?.Invoke(null, e);
                         }
                     }
