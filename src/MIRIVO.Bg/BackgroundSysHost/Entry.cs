@@ -69,8 +69,7 @@ namespace MIRIVO.Bg.BackgroundSysHost
                 SysPipeClientBackgroundApp.OnConnected += SysPipeClientBackgroundApp_OnConnected;
                 SysPipeClientBackgroundApp.OnCommandReceived += SysPipeClientBackgroundApp_OnCommandReceived;
 
-                var applicationData = ApplicationData.Current;
-                applicationData.DataChanged += ApplicationDataChangeHandler;
+                ApplicationData.Current.DataChanged += ApplicationDataChangeHandler;
                 
 
                 WatchMiravelState();
@@ -197,8 +196,7 @@ namespace MIRIVO.Bg.BackgroundSysHost
                     {
                         isMiravelLightOn = true;
                         bool isPartialDisplayOn = SystemControlStorageDataHelper.GetStorageInfo().DisplaySettings.IsPartialDisplyOn;
-                        var show =  IsFocusModeDisabledToastNotificationAvaliable();
-                        if (show)
+                        if (IsFocusModeDisabledToastNotificationAvaliable())
                         {
                             if (isPartialDisplayOn)
                                 SendFocusModeToastNotification();
