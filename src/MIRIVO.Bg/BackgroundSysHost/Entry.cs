@@ -151,7 +151,7 @@ namespace MIRIVO.Bg.BackgroundSysHost
 
             try
             {
-                var res = args.Request.SendResponseAsync(CryptographyHelper.EncryptCommand("ElpFeatureSupport.ElpSupportResponse", result.ToString(), _publicKey));
+                var res = args.Request.SendResponseAsync(CryptographyHelper.EncryptCommand("ElpFeatureSupport.ElpSupportResponse", result, _publicKey));
                 res.Completed += delegate (Windows.Foundation.IAsyncOperation<AppServiceResponseStatus> sender, Windows.Foundation.AsyncStatus status)
                 {
                 };
@@ -314,7 +314,7 @@ namespace MIRIVO.Bg.BackgroundSysHost
                             BgLoggingHelper.Log("SetPartialDisplay: " + content, LoggingLevel.Level1);
                             SysPipeClientBackgroundApp.SendToServer(Command.SetPartialDisplay, content, true);
 
-                            PartialDisplaySettings settings = Newtonsoft.Json.JsonConvert.DeserializeObject<PartialDisplaySettings>(content);
+                            PartialDisplaySettings settings = JsonConvert.DeserializeObject<PartialDisplaySettings>(content);
                             if (settings.IsPartialDisplyOn && IsFocusModeDisabledToastNotificationAvaliable())
                                 SendFocusModeToastNotification();
 
@@ -322,7 +322,7 @@ namespace MIRIVO.Bg.BackgroundSysHost
                         break;
 
                     case "BackgroundSysHost.SetELPRequest":
-                        bool isOn = Newtonsoft.Json.JsonConvert.DeserializeObject<bool>(content);
+                        bool isOn = JsonConvert.DeserializeObject<bool>(content);
                         SetELP(isOn);
 
                         break;
