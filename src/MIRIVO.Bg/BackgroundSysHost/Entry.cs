@@ -127,10 +127,12 @@ namespace MIRIVO.Bg.BackgroundSysHost
                 BgLoggingHelper.Log(string.Format("SetELP: {0}", isOn), LoggingLevel.Level1);
                 SysPipeClientBackgroundApp.SendToServer(Command.ToSysChangeElp, isOn, false);
 
-                var stInfo = SystemControlStorageDataHelper.GetStorageInfo();
-                stInfo.isElpOn = isOn;
                 if (store)
+                {
+                    var stInfo = SystemControlStorageDataHelper.GetStorageInfo();
+                    stInfo.isElpOn = isOn;
                     SystemControlStorageDataHelper.SetStorageInfo(stInfo);
+                }
             }
             catch (Exception e)
             {
